@@ -1,3 +1,4 @@
+using System;
 using VelvaTra;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -5,7 +6,7 @@ using Xamarin.Forms;
 
 namespace VelvaTra
 {
-    public class Venue:INotifyPropertyChanged
+    public class Venue:INotifyPropertyChanged, IComparable<Venue>
     {
          public string StatusID
         {
@@ -116,6 +117,11 @@ namespace VelvaTra
         public event PropertyChangedEventHandler PropertyChanged;
 
         void RaisePropertyChanged([CallerMemberName] string propertyName = "") => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        /// <summary>
+        /// Venues sort by SiteName, the order Maxim.Venues_Get gives them.
+        /// </summary>
+        public int CompareTo(Venue other) => other == null ? 1 : string.Compare(SiteName, other.SiteName);
 
     }
 }
