@@ -270,8 +270,8 @@ namespace RenveLix.Controllers
 
         public async void Account_Guest()
         {
-            _login.Username = "guest@members.example";
-            _login.Password = "GUEST_PASSWORD";
+            _login.Username = "guest@membership.example";
+            _login.Password = "1234";
             Account_ManualLogin();
         }
 
@@ -404,7 +404,7 @@ namespace RenveLix.Controllers
                     }
                 }
 
-                Account = (await _maxim.Customer_Register(Register));
+                Account = (await _maxim.Customer_Register(Register, true));
                 if (Account != null)
                 {
                     _maxim.ShowMessage(string.Empty, "Your provisional account has been registered.  Your membership number can be found in the account section and your password is your date of birth.  You must visit a venue to verify your details with a member of staff to upgrade to full membership");
@@ -608,6 +608,7 @@ namespace RenveLix.Controllers
                         _venuesAll.AddRange(bingoVenues);
 
                         _venuesAll.Sort();
+                        venues = _venuesAll;
                     }
                 }
             }
@@ -1244,6 +1245,7 @@ namespace RenveLix.Controllers
 
                     return true;
                 }
+                LocationStatus = "Unable to determine location";
             }
             catch (FeatureNotSupportedException)
             {

@@ -1,5 +1,4 @@
 using RenveLix.Controllers;
-using RenveLix.Mods;
 using System;
 using System.Threading.Tasks;
 using TickerFeed;
@@ -108,6 +107,13 @@ namespace RenveLix.Pages
 
                         case "more":
                             await Navigation.PushAsync(new AboutPage(AppController));
+                            break;
+
+                        case "online":
+                            if (await AppController.Location_WithinUK())
+                            {
+                                await Navigation.PushAsync(new OnlinePage(AppController));
+                            }
                             break;
 
                         case "twitter":

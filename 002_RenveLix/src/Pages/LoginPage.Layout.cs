@@ -8,6 +8,12 @@ namespace RenveLix.Pages
 {
     public partial class LoginPage
     {
+        private Grid LoginView;
+        private ScrollView RegisterView;
+        private CustomPicker VenuePicker;
+        private Grid MainGrid;
+        private JsonPopup Popup;
+
         /// <summary>
         /// Resources must be set before any FindResource call below, or the page-level converters
         /// would not be found.

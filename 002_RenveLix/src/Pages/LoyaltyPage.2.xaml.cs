@@ -1,8 +1,5 @@
 using VelvaTra;
-using VelvaTraSDK.SimpleOauth2;
-using RenveLix.Models;
 using RenveLix.Resources;
-using RenveLix.ViewModels;
 using RenveLix.Views;
 using Sharpnado.Shades;
 using Xamarin.Forms;
@@ -10,9 +7,16 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveLix.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoyaltyPage : ContentPage
     {
+        private LoyaltyPage @this;
+        private Grid MainGrid;
+        private Label VoucherStatus;
+        private StackLayout VouchersCollectionView;
+        private StackLayout RewardsCollectionView;
+        private Grid LoadingView;
+        private RedemptionSuccessView RedemptionSuccess;
+
         static CompareStringConverter ConvertViewToVisible = new CompareStringConverter();
 
         /// <summary>
@@ -280,6 +284,26 @@ namespace RenveLix.Pages
             rootGrid.Children.Add(RedemptionSuccess);
 
             Content = rootGrid;
+        }
+
+        private sealed class VoucherTemplate
+        {
+            internal LoyaltyPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateVoucherTemplate();
+            }
+        }
+
+        private sealed class RewardTemplate
+        {
+            internal LoyaltyPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateVoucherView();
+            }
         }
     }
 }

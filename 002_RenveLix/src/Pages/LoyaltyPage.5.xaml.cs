@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveLix.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoyaltyPage : ContentPage
     {
         public LoyaltyPage()

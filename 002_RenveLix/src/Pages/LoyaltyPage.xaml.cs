@@ -17,7 +17,7 @@ namespace RenveLix.Pages
         int lastPoints;
         bool isBusy;
         int loadingDelay = 250;
-        List<VoucherTemplate> vouchers;
+        List<VelvaTra.VoucherTemplate> vouchers;
         List<CashMatchOffer> cashMatchOffers;
 
         public LoyaltyPage (AppController appController)

@@ -9,6 +9,9 @@ namespace RenveLix.Pages
     {
         private sealed partial class VenueTemplate
         {
+            internal VenuesPage root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one venue row in code: a header row with a favourite star and the site name,
             /// an italic address line under it, then a divider.
@@ -39,7 +42,7 @@ namespace RenveLix.Pages
                 // parameter, matches this row's VenueID.
                 favouriteIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("VenueID",
                     converter: (IValueConverter)FindResource("CompareStringConverterLabelText"),
-                    converterParameter: root.FindByName("FavVenueIDlabel")));
+                    converterParameter: root.FavVenueIDlabel));
                 headerRow.Children.Add(favouriteIcon);
 
                 Label nameLabel = new Label();

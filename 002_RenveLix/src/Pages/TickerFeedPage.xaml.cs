@@ -1,7 +1,6 @@
 using System;
 using VelvaTra;
 using RenveLix.Controllers;
-using RenveLix.Model;
 using RenveLix.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,21 +2,15 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RenveLix.Themes;
 using TickerFeed;
 using VelvaTra;
-using RenveLix.Constants;
 using ZXing;
 using ZXing.Common;
-using RenveLix.CodeFiles.Models.Member;
-using RenveLix.Constants.Models;
 using RenveLix.Resources;
-using RenveLix.CodeFiles.Tasks;
 using Sharpnado.Shades;
 
 namespace RenveLix.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VenuesPage : ContentPage
     {
         private VenuesPage @this;
@@ -222,7 +216,7 @@ namespace RenveLix.Pages
                 Margin = new Thickness(10, 10, 10, 10),
                 SelectionMode = SelectionMode.Single
             };
-            var itemTemplateLoader = new aj();
+            var itemTemplateLoader = new VenueTemplate();
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[]
             {
