@@ -1744,7 +1744,7 @@ namespace VelvaTra
                         // The first colon follows the voucher key, so "[" is inserted just after
                         // it.
                         int index = response.IndexOf(":");
-                        response = JsonArrayAddBrackets(response, index + 1, -1);
+                        response = JsonArrayAddBrackets(response, index + 1, 1);
 
                         JObject obj = JObject.Parse(response);
                         List<SGVoucherTemplate> sgVouchers = obj[_type].ToObject<List<SGVoucherTemplate>>();
@@ -2143,7 +2143,7 @@ namespace VelvaTra
                         response = response.Substring(0, response.Length - 1);
                         // Offset 13 is the length of {"MBSGamePO": (1 + 11 + 1), so "[" lands
                         // right after that key's colon.
-                        response = JsonArrayAddBrackets(response, 13, -1);
+                        response = JsonArrayAddBrackets(response, 13, 1);
 
                         JObject obj = JObject.Parse(response);
 
@@ -2228,7 +2228,7 @@ namespace VelvaTra
                         response = response.Replace(",\"StatusID\":\"0\",\"StatusDesc\":null", "");
                         // Offset 12 is the length of {"MBSPrize": (1 + 10 + 1), so "[" lands right
                         // after that key's colon.
-                        response = JsonArrayAddBrackets(response, 12, -1);
+                        response = JsonArrayAddBrackets(response, 12, 1);
 
                         JObject obj = JObject.Parse(response);
 
