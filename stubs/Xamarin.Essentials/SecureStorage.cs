@@ -19,7 +19,7 @@ namespace Xamarin.Essentials
                 string path = Environment.GetEnvironmentVariable("RENVELIX_STORAGE");
                 if (string.IsNullOrEmpty(path))
                 {
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RenveLix", "securestorage.json");
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "RenveLix", "securestorage.json");
                 }
                 return path;
             }
