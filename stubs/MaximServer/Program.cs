@@ -120,7 +120,6 @@ namespace MaximServer
             var ns = new XmlSerializerNamespaces();
             ns.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
             ns.Add("xsd", "http://www.w3.org/2001/XMLSchema");
-            ns.Add("json", ListItem.JsonNs);
             var writer = new StringWriter();
             serializer.Serialize(writer, po, ns);
             string inner = writer.ToString().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");

@@ -120,18 +120,8 @@ namespace MaximServer
         public bool Other { get; set; }
     }
 
-    // Lists whose Maxim reader cannot bracket a single item mark each item as a JSON array element
-    // (Json.NET's json:Array attribute), so a one-item list still reads as a list.
-    public class ListItem
-    {
-        public const string JsonNs = "http://james.newtonking.com/projects/json";
-
-        [XmlAttribute("Array", Namespace = JsonNs), JsonIgnore]
-        public string JsonArray { get; set; } = "true";
-    }
-
     [XmlType("VenuesPO")]
-    public class VenuePO : ListItem
+    public class VenuePO
     {
         public string StatusID { get; set; } = "0";
         public string VenueID { get; set; }
@@ -197,7 +187,7 @@ namespace MaximServer
     }
 
     [XmlType("SGVoucherPO")]
-    public class SGVoucherPO : ListItem
+    public class SGVoucherPO
     {
         public string Code { get; set; }
         public string Title { get; set; }
@@ -217,7 +207,7 @@ namespace MaximServer
     }
 
     [XmlType("CashMatchPO")]
-    public class CashMatchPO : ListItem
+    public class CashMatchPO
     {
         public string StatusID { get; set; } = "0";
         public string CashMatchID { get; set; }
@@ -234,7 +224,7 @@ namespace MaximServer
     }
 
     [XmlType("MobileGameCreditsPO")]
-    public class MobileGameCreditsPO : ListItem
+    public class MobileGameCreditsPO
     {
         public string StatusID { get; set; } = "0";
         public string WalletID { get; set; }
@@ -263,7 +253,7 @@ namespace MaximServer
     }
 
     [XmlType("MBSGamePO")]
-    public class MBSGamePO : ListItem
+    public class MBSGamePO
     {
         public string GameID { get; set; }
         public string GameName { get; set; }
@@ -290,7 +280,7 @@ namespace MaximServer
     }
 
     [XmlType("MBSPrize")]
-    public class MBSPrize : ListItem
+    public class MBSPrize
     {
         public string PrizeID { get; set; }
         public string PrizeName { get; set; }
@@ -326,7 +316,7 @@ namespace MaximServer
     }
 
     [XmlType("MachineCategoriesPO")]
-    public class MachineCategoriesPO : ListItem
+    public class MachineCategoriesPO
     {
         public string StatusID { get; set; } = "0";
         public string MachineID { get; set; }

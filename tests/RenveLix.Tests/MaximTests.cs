@@ -193,13 +193,13 @@ namespace RenveLix.Tests
         {
             await SignIn(Jane);
             var wallet = await maxim.Loyalty_GetCustomerWallet("UPick6");
-            Assert.Equal(server.Member(Jane).Wallets.Single().Credit, wallet.Credit);
+            Assert.Equal(server.Member(Jane).Wallets[0].Credit, wallet.Credit);
 
             var game = new LoyaltyGame { Name = "UPick6", WalletID = wallet.WalletID, GameID = wallet.GameID, Enabled = true, Credit = wallet.Credit };
             var play = maxim.Loyalty_UpdateCustomerWallet(game, "-1");
             await Answer("yes");
             Assert.True(await play);
-            Assert.Equal(wallet.Credit - 1, server.Member(Jane).Wallets.Single().Credit);
+            Assert.Equal(wallet.Credit - 1, server.Member(Jane).Wallets[0].Credit);
 
             int points = server.Member(Jane).Points;
             maxim.SecureStorage_Add("UPick6", "50");
