@@ -31,6 +31,7 @@ namespace MaximServer
 
         static readonly ConcurrentDictionary<(Type, string), XmlSerializer> serializers = new ConcurrentDictionary<(Type, string), XmlSerializer>();
         static readonly Random random = new Random();
+        static readonly FileExtensionContentTypeProvider contentTypes = new FileExtensionContentTypeProvider();
 
         public static WebApplication Build(string url, string dataFile = null)
         {
@@ -78,7 +79,7 @@ namespace MaximServer
                     string file = Path.GetFullPath(Path.Combine(contentDir, path.Substring("/Spin/RenveLix/".Length)));
                     if (file.StartsWith(contentDir + Path.DirectorySeparatorChar) && File.Exists(file))
                     {
-                        ctx.Response.ContentType = new FileExtensionContentTypeProvider().TryGetContentType(file, out var type) ? type : "application/octet-stream";
+                        ctx.Response.ContentType = contentTypes.TryGetContentType(file, out var type) ? type : "application/octet-stream";
                         await ctx.Response.SendFileAsync(file);
                     }
                     else
