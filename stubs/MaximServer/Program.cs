@@ -142,7 +142,7 @@ namespace MaximServer
             ["GetCustomerChannelPreferences"] = new Handler("ChannelPreferencesPO", true, (s, q, m) => m.ContactPrefs),
             ["SetCustomerChannelPreferences"] = new Handler("ChannelPreferencesPO", true, SetPrefs),
             ["GetCustomerBalance"] = new Handler("DecimalPO", true, (s, q, m) => new ResponsePO { Response = m.Balance.ToString("0.00", CultureInfo.InvariantCulture) }),
-            ["SetLanguagePreference"] = new Handler("StatusResponsePO", true, (s, q, m) => { m.Langtag = q["Langtag"]; return Status(!string.IsNullOrEmpty(m.Langtag)); }),
+            ["SetLanguagePreference"] = new Handler("StatusResponsePO", true, (s, q, m) => { if (string.IsNullOrEmpty(q["Langtag"])) return Status(false); m.Langtag = q["Langtag"]; return Status(true); }),
             ["AnonymiseCustomer"] = new Handler("BooleanPO", true, Anonymise),
             ["GetVenues"] = new Handler("ArrayOfVenuesPO", false, (s, q, m) => s.Venues.Where(v => v.Brand == q["brand"]).ToList()),
             ["GetCustomerVouchers"] = new Handler("ArrayOfCustomerVoucherPO", true, (s, q, m) => m.Vouchers.Count > 0 ? m.Vouchers : new List<CustomerVoucherPO> { new CustomerVoucherPO { VoucherTemplateID = "0" } }),

@@ -118,6 +118,7 @@ namespace RenveLix.Tests
             Assert.True(await maxim.Customer_UpdateAttendance("RENVELIX-LEEDS", "2026-12-14", "45"));
             Assert.Equal("12.50", await maxim.Customer_GetBeeCredit());
             Assert.True(await maxim.Customer_UpdateLanguage("fr-FR"));
+            Assert.False(await maxim.Customer_UpdateLanguage(""));
             var prefs = await maxim.Customer_GetContactPrefs();
             Assert.Equal((true, true, false), (prefs.DirectMail, prefs.Email, prefs.SMS));
             prefs.SMS = true;
@@ -342,6 +343,7 @@ namespace RenveLix.Tests
             var me = await maxim.Customer_Login("Demo@membership.example", "DEMO_PASSWORD");
 
             Assert.True(maxim.DemoMode);
+            Assert.True(await maxim.Customer_UpdateAccount(me));
             Assert.Equal(2, await maxim.Loyalty_GetVouchersCount());
             Assert.Equal(2, (await maxim.Loyalty_GetVouchers()).Count);
             Assert.Equal(1, (await maxim.Loyalty_GetCustomerWallet("UPick6")).Credit);

@@ -12,11 +12,11 @@ namespace VelvaTra
 
         /// <summary>
         /// A UK postcode, with or without the space: outward code (area, district) then inward
-        /// code (sector digit, two unit letters), e.g. "SW1A 1AA" or "m11ae".
+        /// code (a digit, two letters), e.g. "SW1A 1AA", "m11ae" or "AB12CD".
         /// </summary>
         public static bool IsValidPostcode(string postcode)
         {
-            return postcode != null && Regex.IsMatch(postcode.Trim(), @"^(GIR ?0AA|[A-PR-UWYZ]([0-9][0-9A-HJKPSTUW]?|[A-HK-Y][0-9][0-9ABEHMNPRV-Y]?) ?[0-9][ABD-HJLNP-UW-Z]{2})$", RegexOptions.IgnoreCase);
+            return postcode != null && Regex.IsMatch(postcode.Trim(), @"^(GIR ?0AA|[A-PR-UWYZ]([0-9][0-9A-HJKPSTUW]?|[A-HK-Y][0-9][0-9ABEHMNPRV-Y]?) ?[0-9][A-Z]{2})$", RegexOptions.IgnoreCase);
         }
 
         /// <summary>
