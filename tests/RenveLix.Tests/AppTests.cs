@@ -203,6 +203,7 @@ namespace RenveLix.Tests
 
             Tap("account");
             Assert.Contains("== HomePage ==", Answer("You need to login to access your account", "no"));
+            Do("wait 1"); // Home drops taps for 200 ms after the last one is handled
             Tap("loyalty");
             Answer("You need to login to access your loyalty", "yes");
             Until("Continue as guest");
@@ -242,14 +243,19 @@ namespace RenveLix.Tests
         {
             SignIn(Add("Dee"));
             var pages = new Dictionary<string, string> { ["account"] = "AccountPage", ["venues"] = "VenuesPage", ["loyalty"] = "LoyaltyPage", ["gallery"] = "GalleryPage", ["gambling"] = "SafeGamblingPage", ["more"] = "AboutPage" };
+            // Home drops taps while one is handled and for 200 ms after, so each next tap waits a second (a slow machine can still be inside that).
             foreach (var tile in pages)
             {
                 Tap(tile.Key, "== " + tile.Value + " ==", true);
                 Do("back");
                 Until("== HomePage ==");
+                Do("wait 1");
             }
             foreach (var link in new[] { "twitter", "gambleaware", "facebook" })
+            {
                 Tap(link);
+                Do("wait 1");
+            }
             Seen("[browser] https://www.facebook.example/renvelix");
             Assert.Equal(new[] { "https://twitter.example/renvelix", "https://www.gambleaware.example/", "https://www.facebook.example/renvelix" },
                 Regex.Matches(log.ToString(), @"^\[browser\] (.*)$", RegexOptions.Multiline).Select(b => b.Groups[1].Value));
@@ -516,6 +522,7 @@ namespace RenveLix.Tests
             Answer("confirm your location is in the UK", "yes");
             Answer("Unable to determine location");
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", "48.85,2.35");
+            Do("wait 1"); // Home drops taps for 200 ms after the last one is handled
             Tap("Play Online");
             Answer("confirm your location is in the UK", "yes");
             Answer("Sorry, play online is only available to users in the UK");
