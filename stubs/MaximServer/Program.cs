@@ -1,12 +1,14 @@
 // Stand-in for the membership web service (autoconf and its .asmx calls) and the content server.
-// Clients reach it through http_proxy; it answers by the request's host: autoconf.example, the
-// endpoint host its autoconf answer names, and content.example (files under /Spin/RenveLix/).
+// Clients reach it through http_proxy and https_proxy; it answers by the request's host: autoconf.example
+// (over https only), the endpoint host its autoconf answer names, and content.example (files under
+// /Spin/RenveLix/).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -20,7 +22,7 @@ using Microsoft.Extensions.Logging;
 var config = new ConfigurationBuilder().AddCommandLine(args).Build();
 string url = config["urls"] ?? "http://127.0.0.1:5080";
 var app = MaximServer.Server.Build(url, config["data"]);
-Console.WriteLine("Stand-in membership and content server on " + url + "; point http_proxy at it.");
+Console.WriteLine("Stand-in membership and content server on " + url + "; point http_proxy and https_proxy at it, and SSL_CERT_FILE at its autoconf.crt.");
 app.Run();
 
 namespace MaximServer
@@ -43,12 +45,14 @@ namespace MaximServer
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
+            var certificate = X509Certificate2.CreateFromPemFile(Path.Combine(AppContext.BaseDirectory, "autoconf.crt"), Path.Combine(AppContext.BaseDirectory, "autoconf.key"));
+            builder.WebHost.ConfigureKestrel(k => k.ConfigureEndpointDefaults(listen => listen.Use(next => ctx => Tunnel.Serve(ctx, next, certificate))));
             var app = builder.Build();
             app.Run(async ctx =>
             {
                 string host = ctx.Request.Host.Host.ToLowerInvariant();
                 string path = ctx.Request.Path.Value ?? "";
-                if (host == "autoconf.example" && path.Equals("/Autoconf.asmx/ELDETIAConnect", StringComparison.OrdinalIgnoreCase))
+                if (host == "autoconf.example" && ctx.Request.IsHttps && path.Equals("/Autoconf.asmx/ELDETIAConnect", StringComparison.OrdinalIgnoreCase))
                 {
                     await Reply(ctx, Autoconf(state, ctx.Request.Query));
                 }

@@ -19,7 +19,7 @@ namespace RenveLix.Tests
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
-        public const string AutoconfUrl = "http://autoconf.example/Autoconf.asmx/ELDETIAConnect?OperatorName=YOUR_OPERATOR&ELDETIAUsername=YOUR_USERNAME&ELDETIAAuthenticate=YOUR_AUTH_KEY";
+        public const string AutoconfUrl = "https://autoconf.example/Autoconf.asmx/ELDETIAConnect?OperatorName=YOUR_OPERATOR&ELDETIAUsername=YOUR_USERNAME&ELDETIAAuthenticate=YOUR_AUTH_KEY";
         public const string ContentUrl = "http://content.example:8808/Spin/RenveLix/";
 
         readonly WebApplication app;

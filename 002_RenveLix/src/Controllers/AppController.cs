@@ -52,7 +52,7 @@ namespace RenveLix.Controllers
         {
             try
             {
-                _maxim = new Maxim("http://autoconf.example/Autoconf.asmx/ELDETIAConnect?OperatorName=YOUR_OPERATOR&ELDETIAUsername=YOUR_USERNAME&ELDETIAAuthenticate=YOUR_AUTH_KEY", 
+                _maxim = new Maxim("https://autoconf.example/Autoconf.asmx/ELDETIAConnect?OperatorName=YOUR_OPERATOR&ELDETIAUsername=YOUR_USERNAME&ELDETIAAuthenticate=YOUR_AUTH_KEY", 
                     "http://content.example:8808/Spin/RenveLix/");
 
                 Venues_Get();
