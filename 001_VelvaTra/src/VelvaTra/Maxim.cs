@@ -1926,6 +1926,10 @@ namespace VelvaTra
                                     return false;
                                 }
                             }
+                            else
+                            {
+                                ShowMessage(string.Empty, Translations.RequestProblem);
+                            }
                         }
                     }
                     else

@@ -319,7 +319,11 @@ namespace RenveLix.Controllers
             }
             catch (Exception)
             {
+                _login.InProgress = false;
+                _login.StatusString = "Login failed.. please try again";
+                Login = _login;
 
+                _maxim.ShowMessage(string.Empty, _login.StatusString);
             }
         }
 
@@ -418,7 +422,10 @@ namespace RenveLix.Controllers
             }
             catch (Exception)
             {
+                _register.InProgress = false;
+                Register = _register;
 
+                _maxim.ShowMessage(string.Empty, "There was a problem with this request");
             }
         }
 
@@ -641,7 +648,7 @@ namespace RenveLix.Controllers
             }
             catch (Exception)
             {
-                MyVenue = _venuesAll[0];
+                MyVenue = _venuesAll?.FirstOrDefault();
             }
             return MyVenue;
         }

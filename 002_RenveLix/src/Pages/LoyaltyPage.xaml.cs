@@ -80,8 +80,8 @@ namespace RenveLix.Pages
         }
         /// <summary>
         /// Shows the loading overlay, loads vouchers when forced or when none are cached, and sets
-        /// the status text from the count. The overlay always hides in finally, even when the load
-        /// fails or nothing needed loading.
+        /// the status text from the count, or says the load failed. The overlay always hides in
+        /// finally, even when the load fails or nothing needed loading.
         /// </summary>
         private async void GetVouchers(bool forceUpdate = false)
         {
@@ -115,7 +115,10 @@ namespace RenveLix.Pages
                     BindableLayout.SetItemsSource(VouchersCollectionView, vouchers);
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                VoucherStatus.Text = "Unable to load your vouchers at this time, please try again later";
+            }
             finally
             {
                 await Task.Delay(loadingDelay);
