@@ -71,6 +71,26 @@ namespace RenveLix.Tests
             return new Maxim(ServerFixture.AutoconfUrl, ServerFixture.ContentUrl);
         }
 
+        /// <summary>Runs call while the server's list holds only its first item (one item comes back as an object, not a list), then gives the rest back.</summary>
+        async Task<T> WithFirstOnly<TItem, T>(List<TItem> list, Func<Task<T>> call)
+        {
+            List<TItem> rest;
+            lock (server.State.Gate)
+            {
+                rest = list.Skip(1).ToList();
+                list.RemoveRange(1, rest.Count);
+            }
+            try
+            {
+                return await call();
+            }
+            finally
+            {
+                lock (server.State.Gate)
+                    list.AddRange(rest);
+            }
+        }
+
         class TestDevice : IDevice
         {
             readonly string identifier;
@@ -172,6 +192,7 @@ namespace RenveLix.Tests
             var sg = await maxim.Loyalty_GetSGVouchers();
             Assert.Equal(new[] { "SG10001", "SG10002" }, sg.Select(v => v.BarCode));
             Assert.Equal(("01/01/2026", true, true), (sg[0].StartDate, sg[0].DisplayBarcode, sg[0].DisplayTextCode));
+            Assert.Equal("SG10001", (await WithFirstOnly(server.State.SGVouchers, maxim.Loyalty_GetSGVouchers)).Single().BarCode);
         }
 
         [Fact]
@@ -217,6 +238,7 @@ namespace RenveLix.Tests
 
             var games = await maxim.Spin_GetGames();
             Assert.Equal(new[] { "Daily Spin", "Weekend Wheel" }, games.Select(g => g.GameName));
+            Assert.Equal("Daily Spin", (await WithFirstOnly(server.State.SpinGames, maxim.Spin_GetGames)).Single().GameName);
             var play = await maxim.Spin_PlayGame(games[0].GameID);
             var prize = server.State.SpinGames[0].Prizes.Single(p => p.PrizeName == play.PrizeName);
             var delivered = await maxim.Spin_DeliverPrize(play.PlayID);
