@@ -347,7 +347,7 @@ namespace RenveLix.Tests
             Until("Free hot drink");
             Tap("Redeem");
             Answer("enter the redemption code", "4821");
-            Answer("");
+            Answer("Your voucher has been redeemed");
             Until("You have 1 voucher\n");
             Assert.Equal("2", server.Member(m.MembershipNo).Vouchers.Single().VoucherTemplateID);
 

@@ -451,13 +451,13 @@ namespace RenveLix.Tests
         }
 
         [Fact]
-        public async Task PendingPoints_KeepTheCombinedAmountWhenRefused_AndTheStoredOneWithoutAnswer()
+        public async Task PendingPoints_KeepTheCombinedAmountWhenRefused_AndWithoutAnswer()
         {
             Assert.False(await maxim.Loyalty_AdjustBalance(30, "Pick6"));
             Assert.Equal("30", await maxim.SecureStorage_Get("UPick6"));
 
             Assert.False(await new Maxim(refusedAutoconf, ServerFixture.ContentUrl).Loyalty_AdjustBalance(20, "Pick6"));
-            Assert.Equal("30", await maxim.SecureStorage_Get("UPick6"));
+            Assert.Equal("50", await maxim.SecureStorage_Get("UPick6"));
         }
     }
 }

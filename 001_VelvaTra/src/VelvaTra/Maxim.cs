@@ -1692,7 +1692,7 @@ namespace VelvaTra
 
                         if (status.StatusID == "0")
                         {
-                            ShowMessage(string.Empty, Translations.VoucherRedeem);
+                            ShowMessage(string.Empty, Translations.VoucherRedeemed);
                             return true;
                         }
                         else
@@ -2098,8 +2098,7 @@ namespace VelvaTra
                         if (status.StatusID == "0")
                         {
                             // The stored pending amount is cleared only on success. A rejected
-                            // call stores the combined total. If no response arrives, the stored
-                            // value is left as it was.
+                            // call, or one that gets no response, stores the combined total.
                             SecureStorage_Remove("UPick6");
                             return true;
                         }
@@ -2108,6 +2107,10 @@ namespace VelvaTra
                             SecureStorage_Add("UPick6", amount.ToString());
                             return false;
                         }
+                    }
+                    else
+                    {
+                        SecureStorage_Add("UPick6", amount.ToString());
                     }
                 }
                 catch (Exception)
