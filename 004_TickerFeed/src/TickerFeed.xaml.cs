@@ -12,6 +12,8 @@ namespace TickerFeed
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TickerFeed : ContentView
     {
+        static readonly HttpClient client = new HttpClient { Timeout = new TimeSpan(0, 0, 5) };
+
         bool animating = false;
         uint animationSpeed = 100;
       
@@ -37,7 +39,7 @@ namespace TickerFeed
                     // Appending the current time makes each request URL differ so caches do not
                     // return a stale feed.
                     uri = uri + "?timestamp" + DateTime.Now.ToString();
-                    HttpResponseMessage request = await new HttpClient { Timeout = new TimeSpan(0, 0, 5) }.GetAsync(uri);
+                    HttpResponseMessage request = await client.GetAsync(uri);
                     if (request.IsSuccessStatusCode)
                     {
                         var response = await request.Content.ReadAsStringAsync();
@@ -133,8 +135,8 @@ namespace TickerFeed
                 // Duration is 15 ms per unit travelled, so speed stays constant: a 400-wide view
                 // gives a 6000 ms pass.
                 animationSpeed = (uint)margin * 15;
-                // Loops until SetText clears the flag; empty text makes this spin without
-                // awaiting.
+                // Loops until SetText clears the flag, or until the text is empty, which clears
+                // it here so the next SetText starts the loop again.
                 while (animating)
                 {
                     if (!string.IsNullOrEmpty(TickerText.Text))
@@ -145,6 +147,10 @@ namespace TickerFeed
                         await TickerText.TranslateTo(width, 0, 250, null);
                         TickerText.Opacity = 1;
                         await TickerText.TranslateTo(-margin, 0, animationSpeed, Easing.Linear);
+                    }
+                    else
+                    {
+                        animating = false;
                     }
                 }
             }

@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using FormsHost;
 using MaximServer;
 using Newtonsoft.Json;
 using RenveLix.Droid;
+using Xamarin.Forms;
 using Xunit;
 
 namespace RenveLix.Tests
@@ -270,6 +272,20 @@ namespace RenveLix.Tests
 
             string screen = Tap("Double points every Tuesday", "== TickerFeedPage ==");
             Assert.Contains("Double points Tuesday\nEarn double points on every machine, every Tuesday.\nSign in or show your membership barcode to collect them.", screen);
+
+            // A caller's text, then none before the first is shown: the ticker goes empty and the screen still answers.
+            Do("back");
+            Until("== HomePage ==");
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                var ticker = ((NavigationPage)host.App.MainPage).CurrentPage.FindByName<TickerFeed.TickerFeed>("TickerContent");
+                ticker.SetText("Next");
+                ticker.SetText("");
+            });
+            Thread.Sleep(2500);
+            var shown = Task.Run(() => host.Screen);
+            Assert.True(shown.Wait(TimeSpan.FromSeconds(10)), "the screen no longer answers");
+            Assert.DoesNotContain("Double points every Tuesday", shown.Result);
         }
 
         [Fact]
