@@ -32,14 +32,14 @@ namespace VelvaTra
         public List<MachineCategories> MachineCategories;
         private List<CountryPO> countries = new List<CountryPO>();
 
-        public Maxim(string apiKey, string contentServer)
+        public Maxim(string autoconfUrl, string contentServer)
 
         {
             try
             {
                 MaximSettings = new MaximSettings
                 {
-                    ApiKey = apiKey,
+                    AutoconfUrl = autoconfUrl,
                     ContentServer = contentServer
                 };
 
@@ -104,7 +104,7 @@ namespace VelvaTra
             // If the lookup fails, both stay empty and the lookup is tried again on the next call.
             if (string.IsNullOrEmpty(MaximSettings.Endpoint) || string.IsNullOrEmpty(MaximSettings.AuthKey))
             {
-                await GetApiUrl(MaximSettings.ApiKey);
+                await GetApiUrl(MaximSettings.AutoconfUrl);
             }
 
             // The same key is sent under two parameter names. Every request string must already
@@ -163,7 +163,7 @@ namespace VelvaTra
                         // A null resolver stops the parser from fetching external entities or DTDs
                         // that the response names.
                         doc.XmlResolver = null;
-                        doc.LoadXml(response.ToString());
+                        doc.LoadXml(response);
 
                         // Takes the text of the first element of each name. A missing element
                         // throws here, which the catch absorbs, leaving both settings unset.
@@ -251,7 +251,7 @@ namespace VelvaTra
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.LoadXml(str.ToString());
+                doc.LoadXml(str);
                 // The XML root element becomes the single top-level JSON key, for example
                 // {"CustomerPO":{...}}. Callers index by that key through their _type value.
                 str = JsonConvert.SerializeXmlNode(doc);
@@ -410,8 +410,6 @@ namespace VelvaTra
         {
             try
             {
-                var access = e.NetworkAccess;
-
                 if (e.NetworkAccess == NetworkAccess.None)
                 {
                     DeviceConnected = false;
@@ -709,7 +707,7 @@ namespace VelvaTra
         /// failure shows its message and returns null. Empty optional fields skip their format
         /// check.
         /// </summary>
-        public async Task<Customer> Customer_Register(Register register, bool hardwareID, string lang = "", bool username = false, bool validatePostcode = true)
+        public async Task<Customer> Customer_Register(Register register, bool hardwareID, string lang = "", bool onlineUsername = false, bool validatePostcode = true)
         {
             string _type = "CustomerPO";
 
@@ -756,8 +754,6 @@ namespace VelvaTra
 
                 //over18
 
-                DateTime dateOfBirth = register.Dob;
-
                 if (!Validators.IsOver18(register.Dob))
                 {
                     ShowMessage(string.Empty, Translations.RegisterAgeCheckFail);
@@ -801,7 +797,7 @@ namespace VelvaTra
 
                 // The parameter is sent with an empty value. Only its presence is set by this
                 // flag.
-                if (username)
+                if (onlineUsername)
                 {
                     customerRequest.Append("&OnlineUsername=");
                 }
@@ -858,7 +854,7 @@ namespace VelvaTra
         /// Validation runs before the demo and guest check, so invalid input is rejected even when
         /// nothing is sent.
         /// </summary>
-        public async Task<bool> Customer_UpdateAccount(Customer customer, bool username = false, bool validatePostcode = true)
+        public async Task<bool> Customer_UpdateAccount(Customer customer, bool onlineUsername = false, bool validatePostcode = true)
         {
             string _type = "CustomerDataChangePO";
 
@@ -918,7 +914,7 @@ namespace VelvaTra
                 {
                     customerRequest.Append("&occupation=" + QueryValue(customer.Occupation));
                 }
-                if (username)
+                if (onlineUsername)
                 {
                     customerRequest.Append("&OnlineUsername=");
                 }
@@ -1314,7 +1310,7 @@ namespace VelvaTra
 
                     // Venues are sorted by name here. Venues_Filter keeps this order except for
                     // moving the favourite to the front.
-                    Venues = Venues.OrderBy(T => T.SiteName).ToList();
+                    Venues = Venues.OrderBy(v => v.SiteName).ToList();
                 }
             }
             catch (Exception)
@@ -1379,7 +1375,7 @@ namespace VelvaTra
 
             try
             {
-                venue = venues.Find(T => T.VenueID == venueID);
+                venue = venues.Find(v => v.VenueID == venueID);
 
                 // An unknown ID falls back to the first venue. An empty list throws inside the try
                 // and returns null.
@@ -1812,13 +1808,13 @@ namespace VelvaTra
         {
             string _type = "CashMatchPO";
 
-            List<CashMatchOffer> temp = new List<CashMatchOffer>();
+            List<CashMatchOffer> offers = new List<CashMatchOffer>();
 
             try
             {
                 if (DemoMode || GuestMode)
                 {
-                    temp.Add(new CashMatchOffer
+                    offers.Add(new CashMatchOffer
                     {
                         CashMatchID = "0",
                         CashMatchText = "£5 Cash Match",
@@ -1832,7 +1828,7 @@ namespace VelvaTra
                         VoucherTerms = "Demo terms"
                     });
 
-                    temp.Add(new CashMatchOffer
+                    offers.Add(new CashMatchOffer
                     {
                         CashMatchID = "0",
                         CashMatchText = "£10 Cash Match",
@@ -1859,7 +1855,7 @@ namespace VelvaTra
 
                         JObject obj = JObject.Parse(response);
 
-                        temp = obj[_type].ToObject<List<CashMatchOffer>>();
+                        offers = obj[_type].ToObject<List<CashMatchOffer>>();
                     }
                 }
             }
@@ -1867,7 +1863,7 @@ namespace VelvaTra
             {
             }
 
-            return temp;
+            return offers;
         }
 
         public async Task<bool> Loyalty_RedeemCashMatchOffer(CashMatchOffer cashMatchOffer, int points, bool showSuccess = true)
@@ -1977,15 +1973,15 @@ namespace VelvaTra
 
                     JObject obj = JObject.Parse(response);
 
-                    List<CustomerWallet> games = obj[_type].ToObject<List<CustomerWallet>>();
+                    List<CustomerWallet> wallets = obj[_type].ToObject<List<CustomerWallet>>();
 
                     // Returns the first wallet whose title matches exactly. It returns null when
                     // none matches.
-                    foreach (CustomerWallet v in games)
+                    foreach (CustomerWallet wallet in wallets)
                     {
-                        if (v.GameTitle == gameName)
+                        if (wallet.GameTitle == gameName)
                         {
-                            return v;
+                            return wallet;
                         }
                     }
                 }
@@ -2083,9 +2079,9 @@ namespace VelvaTra
                         return true;
                     }
 
-                    StringBuilder gameRequest = new StringBuilder("/customers.asmx/AdjustCustomerRewardsBalance?" + "Amount=" + amount.ToString() + "&Reason=" + QueryValue(reason) + "&" + MaximSettings.CustomerCredentials);
+                    StringBuilder rewardsRequest = new StringBuilder("/customers.asmx/AdjustCustomerRewardsBalance?" + "Amount=" + amount.ToString() + "&Reason=" + QueryValue(reason) + "&" + MaximSettings.CustomerCredentials);
 
-                    string response = await MakeMaximRequest(gameRequest.ToString());
+                    string response = await MakeMaximRequest(rewardsRequest.ToString());
 
                     if (!string.IsNullOrEmpty(response))
                     {
@@ -2258,9 +2254,9 @@ namespace VelvaTra
 
             try
             {
-                StringBuilder profileRequest = new StringBuilder("/customers.asmx/CheckPromoCode?" + "PromoCode=" + QueryValue(code) + "&" + MaximSettings.CustomerCredentials);
+                StringBuilder promoRequest = new StringBuilder("/customers.asmx/CheckPromoCode?" + "PromoCode=" + QueryValue(code) + "&" + MaximSettings.CustomerCredentials);
 
-                string response = await MakeMaximRequest(profileRequest.ToString());
+                string response = await MakeMaximRequest(promoRequest.ToString());
 
                 if (!string.IsNullOrEmpty(response))
                 {
@@ -2302,9 +2298,9 @@ namespace VelvaTra
 
             try
             {
-                StringBuilder profileRequest = new StringBuilder("/customers.asmx/GiveMePromoVoucher?" + "PromoCode=" + QueryValue(code) + "&" + MaximSettings.CustomerCredentials);
+                StringBuilder promoRequest = new StringBuilder("/customers.asmx/GiveMePromoVoucher?" + "PromoCode=" + QueryValue(code) + "&" + MaximSettings.CustomerCredentials);
 
-                string response = await MakeMaximRequest(profileRequest.ToString());
+                string response = await MakeMaximRequest(promoRequest.ToString());
 
                 if (!string.IsNullOrEmpty(response))
                 {
@@ -2363,15 +2359,15 @@ namespace VelvaTra
                     // returns the promotions gathered so far.
                     if (leaflets != null)
                     {
-                        foreach (MBLeafletPO mv in leaflets.Leaflets.MBLeafletPO)
+                        foreach (MBLeafletPO leaflet in leaflets.Leaflets.MBLeafletPO)
                         {
                             Promotions.Add(new Promotion()
                             {
                                 IsPromotion = true,
                                 Description = "",
                                 Tag = "",
-                                Title = mv.Title,
-                                ImageURL = mv.ImageUrl
+                                Title = leaflet.Title,
+                                ImageURL = leaflet.ImageUrl
                             });
                         }
                     }
@@ -2388,18 +2384,18 @@ namespace VelvaTra
         {
             string _type = "MachineCategoriesPO";
 
-            List<MachineCategories> temp = new List<MachineCategories>();
+            List<MachineCategories> categories = new List<MachineCategories>();
 
             try
             {
                 if (GuestMode)
                 {
-                    return temp;
+                    return categories;
                 }
 
                 if (DemoMode)
                 {
-                    temp.Add(new MachineCategories
+                    categories.Add(new MachineCategories
                     {
                         StatusID = "0",
                         MachineID = "1",
@@ -2407,7 +2403,7 @@ namespace VelvaTra
                         CustomerSelected = false
                     });
 
-                    temp.Add(new MachineCategories
+                    categories.Add(new MachineCategories
                     {
                         StatusID = "0",
                         MachineID = "2",
@@ -2415,7 +2411,7 @@ namespace VelvaTra
                         CustomerSelected = false
                     });
 
-                    temp.Add(new MachineCategories
+                    categories.Add(new MachineCategories
                     {
                         StatusID = "0",
                         MachineID = "3",
@@ -2423,7 +2419,7 @@ namespace VelvaTra
                         CustomerSelected = false
                     });
 
-                    temp.Add(new MachineCategories
+                    categories.Add(new MachineCategories
                     {
                         StatusID = "0",
                         MachineID = "4",
@@ -2444,7 +2440,7 @@ namespace VelvaTra
 
                         JObject obj = JObject.Parse(response);
 
-                        temp = obj[_type].ToObject<List<MachineCategories>>();
+                        categories = obj[_type].ToObject<List<MachineCategories>>();
                     }
                 }
             }
@@ -2452,9 +2448,9 @@ namespace VelvaTra
 
             // The shared list is always replaced, and it is empty after a failure.
             // Machines_SetCategories compares against this list.
-            MachineCategories = temp;
+            MachineCategories = categories;
 
-            return temp;
+            return categories;
         }
 
         public async Task<bool> Machines_SetCategories(MachineCategories machineCategories, bool ask = true)
@@ -2605,7 +2601,7 @@ namespace VelvaTra
                 // location must not already hold a query.
                 request = request + "?timestamp=" + DateTime.Now.ToString();
 
-                System.Console.Write(request);
+                Console.Write(request);
 
                 var cts = new CancellationTokenSource();
                 var result = await _client.GetAsync(request, cts.Token);
@@ -2647,25 +2643,25 @@ namespace VelvaTra
                 if (!string.IsNullOrEmpty(location))
                 {
                     //load via http calls
-                    string AppSettings = await MakeCMSRequest(MaximSettings.ContentServer + location);
+                    string json = await MakeCMSRequest(MaximSettings.ContentServer + location);
 
-                    if (string.IsNullOrEmpty(AppSettings))
+                    if (string.IsNullOrEmpty(json))
                     {
                         //load from cache
-                        AppSettings = await SecureStorage_Get("appconfig");
+                        json = await SecureStorage_Get("appconfig");
                     }
 
-                    if (!string.IsNullOrEmpty(AppSettings))
+                    if (!string.IsNullOrEmpty(json))
                     {
-                        AppConfigSettings temp = new AppConfigSettings();
+                        AppConfigSettings appConfig = new AppConfigSettings();
 
-                        temp = Newtonsoft.Json.JsonConvert.DeserializeObject<AppConfigSettings>(AppSettings);
+                        appConfig = JsonConvert.DeserializeObject<AppConfigSettings>(json);
 
                         // Only text that parsed is cached. The first config entry is returned, and
                         // an empty array throws and falls back to the defaults.
-                        SecureStorage_Add("appconfig", AppSettings);
+                        SecureStorage_Add("appconfig", json);
 
-                        return temp.ConfigSettings[0];
+                        return appConfig.ConfigSettings[0];
                     }
                 }
             }
@@ -2685,13 +2681,13 @@ namespace VelvaTra
                 if (!string.IsNullOrEmpty(location))
                 {
                     //load via http calls
-                    string AppSettings = await MakeCMSRequest(MaximSettings.ContentServer + location);
+                    string json = await MakeCMSRequest(MaximSettings.ContentServer + location);
 
-                    if (!string.IsNullOrEmpty(AppSettings))
+                    if (!string.IsNullOrEmpty(json))
                     {
                         JsonDocument list = new JsonDocument();
 
-                        list = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonDocument>(AppSettings);
+                        list = JsonConvert.DeserializeObject<JsonDocument>(json);
 
                         return list.document;
                     }
@@ -2713,24 +2709,24 @@ namespace VelvaTra
                 if (!string.IsNullOrEmpty(location))
                 {
                     //load via http calls
-                    string AppSettings = await MakeCMSRequest(MaximSettings.ContentServer + location);
+                    string json = await MakeCMSRequest(MaximSettings.ContentServer + location);
 
                     // Each location is cached under its own path as the storage key.
-                    if (string.IsNullOrEmpty(AppSettings))
+                    if (string.IsNullOrEmpty(json))
                     {
                         //load from cache
-                        AppSettings = await SecureStorage_Get(location);
+                        json = await SecureStorage_Get(location);
                     }
 
-                    if (!string.IsNullOrEmpty(AppSettings))
+                    if (!string.IsNullOrEmpty(json))
                     {
-                        VenueConfigSettings temp = new VenueConfigSettings();
+                        VenueConfigSettings venueConfig = new VenueConfigSettings();
 
-                        temp = Newtonsoft.Json.JsonConvert.DeserializeObject<VenueConfigSettings>(AppSettings);
+                        venueConfig = JsonConvert.DeserializeObject<VenueConfigSettings>(json);
 
-                        SecureStorage_Add(location, AppSettings);
+                        SecureStorage_Add(location, json);
 
-                        return temp;
+                        return venueConfig;
                     }
                 }
             }
@@ -2750,13 +2746,13 @@ namespace VelvaTra
                 if (!string.IsNullOrEmpty(location))
                 {
                     //load via http calls
-                    string AppSettings = await MakeCMSRequest(MaximSettings.ContentServer + location);
+                    string json = await MakeCMSRequest(MaximSettings.ContentServer + location);
 
-                    if (!string.IsNullOrEmpty(AppSettings))
+                    if (!string.IsNullOrEmpty(json))
                     {
                         TimedMessages list = new TimedMessages();
 
-                        list = Newtonsoft.Json.JsonConvert.DeserializeObject<TimedMessages>(AppSettings);
+                        list = JsonConvert.DeserializeObject<TimedMessages>(json);
 
                         TimeSpan currentTime = DateTime.Now.TimeOfDay;
 
@@ -2792,21 +2788,21 @@ namespace VelvaTra
                 if (!string.IsNullOrEmpty(location))
                 {
                     //load via http calls
-                    string AppSettings = await MakeCMSRequest(MaximSettings.ContentServer + location);
+                    string json = await MakeCMSRequest(MaximSettings.ContentServer + location);
 
-                    if (string.IsNullOrEmpty(AppSettings))
+                    if (string.IsNullOrEmpty(json))
                     {
                         //load from cache
-                        AppSettings = await SecureStorage_Get(location);
+                        json = await SecureStorage_Get(location);
                     }
 
-                    if (!string.IsNullOrEmpty(AppSettings))
+                    if (!string.IsNullOrEmpty(json))
                     {
                         PromotionList list = new PromotionList();
 
-                        list = Newtonsoft.Json.JsonConvert.DeserializeObject<PromotionList>(AppSettings);
+                        list = JsonConvert.DeserializeObject<PromotionList>(json);
 
-                        SecureStorage_Add(location, AppSettings);
+                        SecureStorage_Add(location, json);
 
                         return list.Promotions;
                     }
@@ -2991,7 +2987,7 @@ namespace VelvaTra
             catch (ArgumentNullException)
             {
             }
-            catch (Xamarin.Essentials.FeatureNotSupportedException)
+            catch (FeatureNotSupportedException)
             {
                 ShowMessage("", Translations.FeatureNotSupported);
             }

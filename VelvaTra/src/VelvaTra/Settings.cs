@@ -4,7 +4,7 @@ namespace VelvaTra
 {
     public class MaximSettings
     {
-        public string ApiKey { get; set; }
+        public string AutoconfUrl { get; set; }
         public string ContentServer { get; set; }
         public string Endpoint { get; set; }
         public string AuthKey { get; set; }
