@@ -15,7 +15,7 @@ namespace TickerFeed
         static readonly HttpClient client = new HttpClient { Timeout = new TimeSpan(0, 0, 5) };
 
         bool animating = false;
-        uint animationSpeed = 100;
+        uint animationDuration = 100;
       
         int screenWidth = 0;
 
@@ -27,7 +27,7 @@ namespace TickerFeed
         public TickerFeed()
         {
             InitializeComponent();
-            Scale();
+            ScaleForTablet();
         }
 
         public async void GetFeed(string uri)
@@ -39,13 +39,13 @@ namespace TickerFeed
                     // Appending the current time makes each request URL differ so caches do not
                     // return a stale feed.
                     uri = uri + "?timestamp" + DateTime.Now.ToString();
-                    HttpResponseMessage request = await client.GetAsync(uri);
-                    if (request.IsSuccessStatusCode)
+                    HttpResponseMessage response = await client.GetAsync(uri);
+                    if (response.IsSuccessStatusCode)
                     {
-                        var response = await request.Content.ReadAsStringAsync();
-                        if (!string.IsNullOrEmpty(response))
+                        var json = await response.Content.ReadAsStringAsync();
+                        if (!string.IsNullOrEmpty(json))
                         {
-                            var tickerConfig = JsonConvert.DeserializeObject<MotdConfig>(response);                    
+                            var tickerConfig = JsonConvert.DeserializeObject<MotdConfig>(json);                    
                             // Only the first entry is used; an empty or null list throws, which
                             // the catch below swallows, so the ticker keeps its current text.
                             SetText(tickerConfig.motd[0].ticker);
@@ -83,12 +83,12 @@ namespace TickerFeed
             screenWidth = width;
         }
 
-        public void SetBackgroundColour(Color color, double Opacity = 1)
+        public void SetBackgroundColour(Color color, double opacity = 1)
         {
             try
             {
                 BackgroundFrame.BackgroundColor = color;
-                BackgroundFrame.Opacity = Opacity;
+                BackgroundFrame.Opacity = opacity;
             }
             catch (Exception)
             {
@@ -112,7 +112,7 @@ namespace TickerFeed
             {
                 // Text width is estimated at 10 units per character, so 50 characters count as
                 // 500.
-                var length = (TickerText.Text.Length) * 10;
+                var textWidth = (TickerText.Text.Length) * 10;
                 double width = this.Width;
                 // A positive value from SetWidth overrides the measured width, which can still be
                 // zero before layout.
@@ -121,20 +121,20 @@ namespace TickerFeed
                     width = screenWidth;
                 }
                
-                double margin = 0;
+                double scrollDistance = 0;
                 // Scroll distance is the larger of text estimate and view width, so long text
                 // fully leaves the screen.
-                if (length > width)
+                if (textWidth > width)
                 {
-                    margin = length;
+                    scrollDistance = textWidth;
                 }
                 else
                 {
-                    margin = width;
+                    scrollDistance = width;
                 }
                 // Duration is 15 ms per unit travelled, so speed stays constant: a 400-wide view
                 // gives a 6000 ms pass.
-                animationSpeed = (uint)margin * 15;
+                animationDuration = (uint)scrollDistance * 15;
                 // Loops until SetText clears the flag, or until the text is empty, which clears
                 // it here so the next SetText starts the loop again.
                 while (animating)
@@ -146,7 +146,7 @@ namespace TickerFeed
                         TickerText.Opacity = 0;
                         await TickerText.TranslateTo(width, 0, 250, null);
                         TickerText.Opacity = 1;
-                        await TickerText.TranslateTo(-margin, 0, animationSpeed, Easing.Linear);
+                        await TickerText.TranslateTo(-scrollDistance, 0, animationDuration, Easing.Linear);
                     }
                     else
                     {
@@ -159,7 +159,7 @@ namespace TickerFeed
             }
         }
 
-        void Scale()
+        void ScaleForTablet()
         {
            
             if (Device.Idiom == TargetIdiom.Tablet)
@@ -170,7 +170,7 @@ namespace TickerFeed
           
         }
 
-        private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private void TickerGrid_Tapped(object sender, EventArgs e)
         {
             try
             {
