@@ -88,7 +88,7 @@ namespace RenveLix
         {
             try
             {
-                bool accessGranted = await DependencyService.Get<IPostNotificationPermissionService>().CheckAndRequestPermissions();
+                await DependencyService.Get<IPostNotificationPermissionService>().CheckAndRequestPermissions();
             }
             catch (Exception)
             {

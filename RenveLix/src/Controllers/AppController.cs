@@ -723,18 +723,18 @@ namespace RenveLix.Controllers
                 if (!string.IsNullOrEmpty(venueId))
                 {
 
-                    var venue = AppSettings.VenueSettings.Where(p => p.VenueID == venueId).FirstOrDefault();
+                    var venueSettings = AppSettings.VenueSettings.Where(p => p.VenueID == venueId).FirstOrDefault();
 
                     switch (value)
                     {
                         case "times":
-                            url = venue.TimesAndPrices;
+                            url = venueSettings.TimesAndPrices;
                             break;
                         case "food":
-                            url = venue.FoodMenu;
+                            url = venueSettings.FoodMenu;
                             break;
                         case "booking":
-                            url = venue.Booking;
+                            url = venueSettings.Booking;
                             break;
                     }
                 }
@@ -1139,13 +1139,13 @@ namespace RenveLix.Controllers
         {
             try
             {
-                if (Pushwoosh.PushManager.Instance != null && !string.IsNullOrEmpty(PushManager.Instance.PushToken))
+                if (PushManager.Instance != null && !string.IsNullOrEmpty(PushManager.Instance.PushToken))
                 {
-                    var registerTagsBundle = new TagsBundle();
-                    registerTagsBundle.PutString("FirstName", _account.FirstName);
-                    registerTagsBundle.PutString("MembershipNo", _account.MembershipNo);
+                    var tagsBundle = new TagsBundle();
+                    tagsBundle.PutString("FirstName", _account.FirstName);
+                    tagsBundle.PutString("MembershipNo", _account.MembershipNo);
 
-                    await Pushwoosh.PushManager.Instance.SendTagsAsync(registerTagsBundle);
+                    await PushManager.Instance.SendTagsAsync(tagsBundle);
                 }
             }
             catch (Exception)
