@@ -13,7 +13,7 @@ namespace RenveLix.Pages
     public partial class HomePage : ContentPage
     {
         AppController AppController;
-        bool isLoaded, IsBusy;
+        bool isLoaded, isBusy;
 
         public HomePage(AppController appController)
         {
@@ -49,7 +49,7 @@ namespace RenveLix.Pages
         /// </summary>
         void SetMembership()
         {
-            UsernameLabel.Text = AppController.Account.FirstName.ToUpper();
+            FirstNameLabel.Text = AppController.Account.FirstName.ToUpper();
             CodeLabel.Text = AppController.Account.MembershipNo;
             BarcodeView.BarcodeValue = AppController.Account.MembershipBarcode;
             GuestCard.IsVisible = AppController.Account_IsGuestModeActive();
@@ -61,8 +61,8 @@ namespace RenveLix.Pages
             {
                 // Taps that arrive while a navigation is in progress are dropped, which stops a
                 // double tap pushing the same page twice.
-                if (IsBusy == true) return;
-                IsBusy = true;
+                if (isBusy == true) return;
+                isBusy = true;
                 // The parameter is the CommandParameter string from the XAML tap recognizers, so
                 // each case label below must match one of those strings exactly.
                 var pageName = (e as TappedEventArgs).Parameter as string;
@@ -134,7 +134,7 @@ namespace RenveLix.Pages
                 // The flag stays set for a further 200 ms after the handler finishes, which also
                 // absorbs taps made just after the push returns.
                 await Task.Delay(200);
-                IsBusy = false;
+                isBusy = false;
             }
         }
 
@@ -147,7 +147,7 @@ namespace RenveLix.Pages
             int padding = 30;
             double size = (App.screenWidth / 2) - padding;
 
-            Tile1.WidthRequest = Tile2.WidthRequest = Tile3.WidthRequest = Tile4.WidthRequest = Tile5.WidthRequest = Tile6.WidthRequest = size;
+            AccountTile.WidthRequest = VenuesTile.WidthRequest = LoyaltyTile.WidthRequest = GalleryTile.WidthRequest = GamblingTile.WidthRequest = MoreTile.WidthRequest = size;
         }
 
         void SetupTickerFeed()

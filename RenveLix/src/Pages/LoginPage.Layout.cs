@@ -286,7 +286,7 @@ namespace RenveLix.Pages
             var extension = new ImageResourceExtension { Source = resource };
             // Runs the XAML image extension by hand, passing no service provider, so Source must
             // be an embedded resource name such as "RenveLix.Assets.Logo.png".
-            return (ImageSource)((IMarkupExtension)extension).ProvideValue(null);
+            return (ImageSource)extension.ProvideValue(null);
         }
 
         private static CustomEntry BoundEntry(string path)

@@ -77,11 +77,11 @@ namespace RenveLix.Pages
                         // The sign-up form starts scrolled to the top on every switch.
                         await RegisterView.ScrollToAsync(0, 0, false);
 
-                        List<Venue> Venues = await AppController.Venues_Get();
+                        List<Venue> venues = await AppController.Venues_Get();
                         // On a null venue list the picker keeps its previous items.
-                        if (Venues != null)
+                        if (venues != null)
                         {
-                            VenuePicker.ItemsSource = Venues;
+                            VenuePicker.ItemsSource = venues;
                         }
                         break;
                 }

@@ -9,11 +9,10 @@ namespace RenveLix.Pages
 {
     public partial class LoyaltyPage : ContentPage
     {
-        private LoyaltyPage @this;
         private Grid MainGrid;
         private Label VoucherStatus;
-        private StackLayout VouchersCollectionView;
-        private StackLayout RewardsCollectionView;
+        private StackLayout VouchersList;
+        private StackLayout RewardsList;
         private Grid LoadingView;
         private RedemptionSuccessView RedemptionSuccess;
 
@@ -33,8 +32,6 @@ namespace RenveLix.Pages
                 { "CompareStringConverter", compareStringConverter },
                 { "InvertBool", new InvertBoolConverter() }
             };
-
-            @this = this;
 
             var background = new Image
             {
@@ -177,9 +174,9 @@ namespace RenveLix.Pages
             Grid.SetRow(vouchersDivider, 2);
             vouchersGrid.Children.Add(vouchersDivider);
 
-            VouchersCollectionView = new StackLayout { Opacity = 0, Spacing = 0 };
-            BindableLayout.SetItemTemplate(VouchersCollectionView, new DataTemplate(new VoucherTemplate { root = this }.LoadDataTemplate));
-            var vouchersScroll = new ScrollView { Content = VouchersCollectionView };
+            VouchersList = new StackLayout { Opacity = 0, Spacing = 0 };
+            BindableLayout.SetItemTemplate(VouchersList, new DataTemplate(new VoucherTemplate { root = this }.LoadDataTemplate));
+            var vouchersScroll = new ScrollView { Content = VouchersList };
             Grid.SetRow(vouchersScroll, 3);
             vouchersGrid.Children.Add(vouchersScroll);
 
@@ -242,9 +239,9 @@ namespace RenveLix.Pages
             Grid.SetRow(rewardsDivider, 1);
             rewardsGrid.Children.Add(rewardsDivider);
 
-            RewardsCollectionView = new StackLayout { Spacing = 0 };
-            BindableLayout.SetItemTemplate(RewardsCollectionView, new DataTemplate(new RewardTemplate { root = this }.LoadDataTemplate));
-            var rewardsScroll = new ScrollView { Content = RewardsCollectionView };
+            RewardsList = new StackLayout { Spacing = 0 };
+            BindableLayout.SetItemTemplate(RewardsList, new DataTemplate(new RewardTemplate { root = this }.LoadDataTemplate));
+            var rewardsScroll = new ScrollView { Content = RewardsList };
             Grid.SetRow(rewardsScroll, 2);
             rewardsGrid.Children.Add(rewardsScroll);
 
@@ -292,7 +289,7 @@ namespace RenveLix.Pages
 
             internal object LoadDataTemplate()
             {
-                return root.CreateVoucherTemplate();
+                return root.CreateVoucherCard();
             }
         }
 
@@ -302,7 +299,7 @@ namespace RenveLix.Pages
 
             internal object LoadDataTemplate()
             {
-                return root.CreateVoucherView();
+                return root.CreateRewardCard();
             }
         }
     }

@@ -26,7 +26,7 @@ namespace RenveLix.Pages
         }
 
         // Card shown for each reward in the list
-        private View CreateVoucherView()
+        private View CreateRewardCard()
         {
             var grid = new Grid();
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });

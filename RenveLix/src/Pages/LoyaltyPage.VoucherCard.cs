@@ -17,7 +17,7 @@ namespace RenveLix.Pages
         /// BindingContext. Items need ImageURL, Title, Description, BarCode, StartDate and
         /// ExpiryDate for every field to fill.
         /// </summary>
-        private View CreateVoucherTemplate()
+        private View CreateVoucherCard()
         {
             var voucherImage = new ImageFit
             {

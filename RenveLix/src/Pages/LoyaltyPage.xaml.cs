@@ -89,7 +89,7 @@ namespace RenveLix.Pages
             {
                 if (forceUpdate || vouchers == null)
                 {
-                    VouchersCollectionView.Opacity = 0;
+                    VouchersList.Opacity = 0;
                     VoucherStatus.Text = "Loading Vouchers..";
                     LoadingView.IsVisible = true;
                     await Task.Delay(100);
@@ -112,7 +112,7 @@ namespace RenveLix.Pages
                             loadingDelay *= vouchers.Count;
                             break;
                     }
-                    BindableLayout.SetItemsSource(VouchersCollectionView, vouchers);
+                    BindableLayout.SetItemsSource(VouchersList, vouchers);
                 }
             }
             catch (Exception ex)
@@ -123,7 +123,7 @@ namespace RenveLix.Pages
             {
                 await Task.Delay(loadingDelay);
                 LoadingView.IsVisible = false;
-                VouchersCollectionView.Opacity = 1;
+                VouchersList.Opacity = 1;
             }
         }
         private async void redeemVoucher_Tapped(object sender, EventArgs e)
@@ -187,7 +187,7 @@ namespace RenveLix.Pages
                     LoadingView.IsVisible = true;
                     await Task.Delay(250);
                     cashMatchOffers = await AppController.Loyalty_GetRewards();
-                    BindableLayout.SetItemsSource(RewardsCollectionView, cashMatchOffers);
+                    BindableLayout.SetItemsSource(RewardsList, cashMatchOffers);
                 }
             }
             catch (Exception ex) { }

@@ -48,18 +48,18 @@ namespace RenveLix.Pages
         {
             try
             {
-                List<JsonDocumentItem> x = new List<JsonDocumentItem>()
+                List<JsonDocumentItem> items = new List<JsonDocumentItem>()
                 {
                     new JsonDocumentItem() { key = "Loading..", value = "Please wait Retrieving data" }
                 };
                 // Shows a single placeholder row until the fetch finishes, and keeps it if the
                 // fetch fails.
-                JsonDocView.ItemsSource = x;
+                JsonDocView.ItemsSource = items;
 
                 // Runs on every OnAppearing, so returning to this page shows the placeholder and
                 // fetches the "online" entries again.
-                x = await AppController.JsonDocument_Get("online");
-                JsonDocView.ItemsSource = x;
+                items = await AppController.JsonDocument_Get("online");
+                JsonDocView.ItemsSource = items;
 
             }
             catch (Exception)

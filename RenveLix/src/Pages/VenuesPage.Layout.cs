@@ -13,7 +13,6 @@ namespace RenveLix.Pages
 {
     public partial class VenuesPage : ContentPage
     {
-        private VenuesPage @this;
         private Grid MainGrid;
         private Label FavVenueIDlabel;
         private ContentView VenueMap;
@@ -35,8 +34,6 @@ namespace RenveLix.Pages
         /// </summary>
         private void InitializeComponent()
         {
-            @this = this;
-
             var compareStringConverter = new CompareStringConverter();
             this.Resources = new ResourceDictionary();
             this.Resources.Add("CompareStringConverter", compareStringConverter);
@@ -159,7 +156,7 @@ namespace RenveLix.Pages
             Grid.SetColumn(directionsButton, 2);
             actionsGrid.Children.Add(directionsButton);
 
-            FavouriteButton = CreateButton("ButtonFrame", "Favourite", FavouriteTapped, "favourite");
+            FavouriteButton = CreateButton("ButtonFrame", "Favourite", Favourite_Tapped, "favourite");
             Grid.SetRow(FavouriteButton, 2);
             Grid.SetColumnSpan(FavouriteButton, 3);
             actionsGrid.Children.Add(FavouriteButton);
@@ -190,7 +187,7 @@ namespace RenveLix.Pages
                 Placeholder = "Search",
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            VenueSearchText.Completed += VenueSearchTextCompleted_Tapped;
+            VenueSearchText.Completed += VenueSearchText_Completed;
             var searchFrame = new Frame { Style = StaticResource<Style>("EntryFrame"), Content = VenueSearchText };
             Grid.SetColumn(searchFrame, 1);
             searchGrid.Children.Add(searchFrame);
@@ -218,10 +215,6 @@ namespace RenveLix.Pages
             };
             var itemTemplateLoader = new VenueTemplate();
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[]
-            {
-                itemTemplate, VenuesCollectionView, listGrid, allVenuesGrid, contentGrid, MainGrid, rootGrid, this
-            };
             itemTemplateLoader.root = this;
             VenuesCollectionView.ItemTemplate = itemTemplate;
             listGrid.Children.Add(VenuesCollectionView);
@@ -284,7 +277,7 @@ namespace RenveLix.Pages
 
         private static ImageSource ImageResource(string source)
         {
-            IMarkupExtension extension = new ImageResourceExtension { Source = source };
+            var extension = new ImageResourceExtension { Source = source };
             // Passing null as the service provider works here only because the extension reads
             // just its Source property.
             return (ImageSource)extension.ProvideValue(null);

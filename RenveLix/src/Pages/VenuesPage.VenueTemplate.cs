@@ -10,7 +10,6 @@ namespace RenveLix.Pages
         private sealed partial class VenueTemplate
         {
             internal VenuesPage root;
-            internal object[] parentValues;
 
             /// <summary>
             /// Builds one venue row in code: a header row with a favourite star and the site name,
@@ -23,7 +22,7 @@ namespace RenveLix.Pages
                 container.Behaviors.Add(new CustomButtonBehavior());
 
                 TapGestureRecognizer tapGesture = new TapGestureRecognizer();
-                tapGesture.Tapped += new EventHandler(root.VenueSelected_Tapped);
+                tapGesture.Tapped += root.VenueSelected_Tapped;
                 // The tap hands the whole bound venue to VenueSelected_Tapped as its
                 // CommandParameter, so the handler gets the venue itself.
                 tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
@@ -37,7 +36,7 @@ namespace RenveLix.Pages
                 favouriteIcon.Style = (Style)FindResource("NavButton");
                 ImageResourceExtension starImage = new ImageResourceExtension();
                 starImage.Source = "RenveLix.Assets.Icons.Star.png";
-                favouriteIcon.Source = (ImageSource)((IMarkupExtension)starImage).ProvideValue(null);
+                favouriteIcon.Source = (ImageSource)starImage.ProvideValue(null);
                 // The star shows only when the converter, given the FavVenueIDlabel element as its
                 // parameter, matches this row's VenueID.
                 favouriteIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("VenueID",

@@ -131,7 +131,7 @@ namespace RenveLix.Pages
             }
         }
 
-        void VenueSearchTextCompleted_Tapped(object sender, EventArgs e)
+        void VenueSearchText_Completed(object sender, EventArgs e)
         {
             VenueSearch();
         }
@@ -168,7 +168,7 @@ namespace RenveLix.Pages
                     SiteAddress.Text = selectedVenue.SiteAddress;
 
                     //Is my site?
-                    if ((object)selectedVenue == (object)AppController.Venues_GetMyVenue())
+                    if (selectedVenue == AppController.Venues_GetMyVenue())
                     {
                         FavouriteButton.Opacity = 0.5;
                         SiteFavImage.IsVisible = true;
@@ -229,7 +229,7 @@ namespace RenveLix.Pages
             AppController.Venue_Directions(selectedVenue.Latitude, selectedVenue.Longtitude);
         }
 
-        async void FavouriteTapped(object sender, EventArgs e)
+        async void Favourite_Tapped(object sender, EventArgs e)
         {
             var favourited = await AppController.Venue_Favourite(selectedVenue);
             if (favourited == true)

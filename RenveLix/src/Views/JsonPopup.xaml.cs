@@ -23,8 +23,8 @@ namespace RenveLix.Views
                 // Shown before the await, so the card opens with its header while the list is
                 // still loading.
                 IsVisible = true;
-                List<JsonDocumentItem> sitems = await appController.JsonDocument_Get(value);
-                BindableLayout.SetItemsSource(this.JsonDocView, sitems);
+                List<JsonDocumentItem> items = await appController.JsonDocument_Get(value);
+                BindableLayout.SetItemsSource(this.JsonDocView, items);
             }
             catch (Exception) { }
         }
