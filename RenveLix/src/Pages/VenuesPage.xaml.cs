@@ -193,8 +193,7 @@ namespace RenveLix.Pages
         {
             try
             {
-                Xamarin.Forms.Maps.Map map = null;
-                map = new Xamarin.Forms.Maps.Map();
+                var map = new Xamarin.Forms.Maps.Map();
 
                 //Position
                 var position = new Xamarin.Forms.Maps.Position(selectedVenue.Latitude, selectedVenue.Longtitude);
